@@ -283,7 +283,7 @@ namespace XmlBrowser
     
     public TreeNode GetRootNode()
     {
-      return this.xPathNavigatorTreeView1.TopNode;
+      return this.xPathNavigatorTreeView1.Nodes.Count > 0 ? this.xPathNavigatorTreeView1.Nodes[0] : null;
     }
     
     /// <summary>
