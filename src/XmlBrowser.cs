@@ -260,10 +260,12 @@ namespace XmlBrowser
     /// </summary>
     public void Navigate(Uri url, IWebProxy proxy)
     {
-      WebClient webClient = new WebClient();
-      webClient.Proxy = proxy;
-      string xmlText = webClient.DownloadString(url);
-      Navigate(xmlText);
+      using (WebClient webClient = new WebClient())
+      {
+        webClient.Proxy = proxy;
+        string xmlText = webClient.DownloadString(url);
+        Navigate(xmlText);
+      }
     }
     
     /// <summary>
