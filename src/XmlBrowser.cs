@@ -278,9 +278,7 @@ namespace XmlBrowser
     	}
     	
     	XPathNavigatorTreeNode xmlTreeNode = treeNode as XPathNavigatorTreeNode;
-      string xmlString = xPathNavigatorTreeView1.GetXmlTreeNodeFormattedOuterXml(xmlTreeNode);
-
-    	return xmlString;
+      return xPathNavigatorTreeView1.GetXmlTreeNodeFormattedOuterXml(xmlTreeNode);
     }
     
     public TreeNode GetRootNode()
