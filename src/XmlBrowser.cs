@@ -103,8 +103,7 @@ namespace XmlBrowser
       //was changed in a background thread.
       if(InvokeRequired)
       {
-        EventHandler dlg = new EventHandler(HandleXmlLoadingFinished);
-        Invoke(dlg, new object[] { sender, e });
+        Invoke(new EventHandler(HandleXmlLoadingFinished), new object[] { sender, e });
       }
       else
       {
