@@ -259,7 +259,7 @@ namespace XmlBrowser
     /// </summary>
     public void Navigate(Uri url, IWebProxy proxy)
     {
-      using (WebClient webClient = new WebClient())
+      using(WebClient webClient = new WebClient())
       {
         webClient.Proxy = proxy;
         string xmlText = webClient.DownloadString(url);
